@@ -25,7 +25,7 @@ namespace QuareFen.FaultHandling
         /// <summary>
         /// Retries only the exceptions that the filter accepts.
         /// </summary>
-        [Obsolete]
+        [Obsolete("Filters the exceptions through a delegate.")]
         public static void Retry(Action<CancellationToken> action, IEnumerable<TimeSpan> delays, Func<Exception, bool> exceptionFilter, CancellationToken cancellationToken)
         {
             Polly.Policy.Handle(exceptionFilter).WaitAndRetry(delays).Execute(action, cancellationToken);
