@@ -782,6 +782,10 @@ namespace MiraLor
         {
             try
             {
+                // The shared lock is held until the scan ends, so no instance can add an entry, and
+                // create its folder, between the read of the store and the deletes.
+                InitializeDataStore();
+                using var storeLock = StreamHelper.WaitForReadStream(paths.OpenFilesLockPath, 50);
                 var tempFolders = ListTempFolders();
                 if (Directory.Exists(paths.OpenFilesDirectory))
                 {

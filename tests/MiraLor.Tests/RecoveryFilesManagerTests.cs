@@ -235,6 +235,24 @@ namespace MiraLor.Tests
         }
 
         [Fact]
+        public void ClearOpenedUnModifiedFiles_KeepsTheFolderOfAnEntryAddedWhileItLists()
+        {
+            var added = new NewFileKey("added meanwhile");
+            var adding = Task.CompletedTask;
+            var lister = new ListingManager(_store);
+            lister.AfterFindLocked = () =>
+            {
+                adding = Task.Run(() => _store.NewManager().Add(added, FileState.Opened));
+                adding.Wait(2000);
+            };
+
+            lister.ClearOpenedUnModifiedFiles();
+            adding.Wait();
+
+            Assert.True(Directory.Exists(_manager.GetTempDirectory(added)));
+        }
+
+        [Fact]
         public void OtherInstances_AreSeenThroughTheirLiveProcesses()
         {
             var key = new CloudFileKey("me", "owner", "doc");
@@ -280,6 +298,27 @@ namespace MiraLor.Tests
             Parallel.For(0, 40, index => (index % 2 == 0 ? first : second).Add(new NewFileKey("Document " + index), FileState.Opened));
 
             Assert.All(Enumerable.Range(0, 40), index => Assert.True(_manager.Contains(new NewFileKey("Document " + index))));
+        }
+
+        /// <summary>
+        /// A docked guest that runs a callback after each store read, between the read and what
+        /// it does with it.
+        /// </summary>
+        private sealed class ListingManager : RecoveryFilesManager
+        {
+            public ListingManager(TestStore store)
+                : base(store.Paths, ApplicationName, true, store.Logger, _ => true, _ => null)
+            {
+            }
+
+            public Action AfterFindLocked { get; set; }
+
+            protected override T FindLocked<T>(Func<OpenFilesManager, T> func)
+            {
+                var result = base.FindLocked(func);
+                AfterFindLocked?.Invoke();
+                return result;
+            }
         }
 
         private sealed class SheetNameFormatter : IFileNameFormatter
