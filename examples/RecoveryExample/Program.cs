@@ -39,6 +39,7 @@ namespace RecoveryExample
                 cloudDataDirectory,
                 Path.Combine(cloudDataDirectory, "Downloads"),
                 Path.Combine(cloudDataDirectory, "CloudFiles.json"),
+                Path.Combine(cloudDataDirectory, "CloudFiles.lock"),
                 Path.Combine(cloudDataDirectory, "CloudFiles.tmp"));
 
             var logger = new ConsoleLogger();

@@ -54,5 +54,23 @@ namespace MiraLor.Tests
             Assert.False(Directory.Exists(_store.CloudPaths.CloudDataDirectory));
             Assert.False(reader.ContainKey(key));
         }
+
+        [Fact]
+        public async Task Add_WaitsWhileAnotherWriterHoldsTheStoreLock()
+        {
+            var manager = _store.NewCloudManager();
+            var key = new NewFileKey("doc");
+            Directory.CreateDirectory(_store.CloudPaths.CloudDataDirectory);
+            Task adding;
+            using (File.Open(_store.CloudPaths.CloudFilesLockPath, FileMode.OpenOrCreate, FileAccess.ReadWrite, FileShare.None))
+            {
+                adding = Task.Run(() => manager.Add(key, "copy", "doc", "/doc"));
+                await Task.Delay(500);
+                Assert.False(manager.ContainKey(key));
+            }
+
+            await adding;
+            Assert.True(manager.ContainKey(key));
+        }
     }
 }

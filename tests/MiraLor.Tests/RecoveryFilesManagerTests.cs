@@ -235,7 +235,7 @@ namespace MiraLor.Tests
         }
 
         [Fact]
-        public void ClearOpenedUnModifiedFiles_KeepsTheFolderOfAnEntryAddedWhileItLists()
+        public async Task ClearOpenedUnModifiedFiles_KeepsTheFolderOfAnEntryAddedWhileItLists()
         {
             var added = new NewFileKey("added meanwhile");
             var adding = Task.CompletedTask;
@@ -247,7 +247,7 @@ namespace MiraLor.Tests
             };
 
             lister.ClearOpenedUnModifiedFiles();
-            adding.Wait();
+            await adding;
 
             Assert.True(Directory.Exists(_manager.GetTempDirectory(added)));
         }

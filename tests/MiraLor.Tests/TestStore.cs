@@ -24,7 +24,8 @@ namespace MiraLor.Tests
                 Path.Combine(openFilesDirectory, "store.lock"), Path.Combine(openFilesDirectory, "store.tmp"));
             var cloudDataDirectory = Path.Combine(Folder, "Cloud");
             CloudPaths = new CloudFilesStorePaths(Folder, cloudDataDirectory, Path.Combine(cloudDataDirectory, "Downloads"),
-                Path.Combine(cloudDataDirectory, "cloud.json"), Path.Combine(cloudDataDirectory, "cloud.tmp"));
+                Path.Combine(cloudDataDirectory, "cloud.json"), Path.Combine(cloudDataDirectory, "cloud.lock"),
+                Path.Combine(cloudDataDirectory, "cloud.tmp"));
             LiveProcessIds = new HashSet<int> { LiveProcessId, Environment.ProcessId };
         }
 

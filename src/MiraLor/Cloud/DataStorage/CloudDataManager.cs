@@ -187,13 +187,15 @@ public class CloudDataManager : ICloudDataManager
     }
 
     /// <summary>
-    /// Holds the read-write lock on the store for the whole load-modify-write cycle. The new
-    /// content goes to a temp file, and that file replaces the store only after the lock is
-    /// released. If the delegate returns false, nothing is written.
+    /// Holds the lock file for the whole load-modify-write cycle, replace included, so no other
+    /// writer loads the store or uses the temp file before the new content is in place. The new
+    /// content goes to a temp file, which replaces the store once the store's own stream is
+    /// closed. If the delegate returns false, nothing is written.
     /// </summary>
     private void ModifyLocked(Func<CloudFilesManager, bool> modify)
     {
         var cloudFilesPath = InitializeDataStore();
+        using var storeLock = StreamHelper.WaitForReadWriteStream(paths.CloudFilesLockPath, 50);
         using var readWriteStream = StreamHelper.WaitForReadWriteStream(cloudFilesPath, 50);
         var cloudFilesManager = Load(readWriteStream);
         if (!modify(cloudFilesManager))

@@ -54,5 +54,6 @@ namespace MiraLor.Cloud.DataStorage
         string CloudDataDirectory,
         string DownloadedCloudFilesDirectory,
         string CloudFilesStorePath,
+        string CloudFilesLockPath,
         string CloudFilesTempPath);
 }
