@@ -916,7 +916,7 @@ namespace MiraLor
 
         private string DateTimeToString(DateTime dt, IFormatProvider formatProvider)
         {
-            return dt.ToString("yyyy-MM-dd HH-mm-ss", formatProvider);
+            return dt.ToString(RecoverableFiles.AccessDateTimeFormat, formatProvider);
         }
 
         /// <summary>
