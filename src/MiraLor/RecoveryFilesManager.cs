@@ -105,8 +105,7 @@ namespace MiraLor
             }))
             {
                 // The removed event fires only when an entry was actually removed from the store.
-                var args = new FileKeyRemovedEventArgs(key);
-                OnFileKeyRemoved(args);
+                OnFileKeyRemoved(new FileKeyRemovedEventArgs(key));
             }
         }
 
@@ -124,10 +123,9 @@ namespace MiraLor
                     if (IsFileOpened(entry))
                         throw new InvalidOperationException(@"File is currently used by a process");
 
-                    var tempDir = entry.TempDirectory;
                     try
                     {
-                        ForceDeleteDirectory(tempDir);
+                        ForceDeleteDirectory(entry.TempDirectory);
                     }
                     catch (DirectoryNotFoundException)
                     {
@@ -145,8 +143,7 @@ namespace MiraLor
                 return false;
             }))
             {
-                var args = new FileKeyRemovedEventArgs(key);
-                OnFileKeyRemoved(args);
+                OnFileKeyRemoved(new FileKeyRemovedEventArgs(key));
             }
         }
         public bool Contains(FileKey key)
@@ -595,9 +592,7 @@ namespace MiraLor
 
         public void Add(FileKey key, FileState state)
         {
-            int procid = Process.GetCurrentProcess().Id;
-
-            Add(key, state, procid);
+            Add(key, state, Process.GetCurrentProcess().Id);
         }
 
         /// <summary>
@@ -942,7 +937,7 @@ namespace MiraLor
         private OpenFile CreateEntry(FileKey key, FileState state, int procid)
         {
             var tempDir = CreateTemporaryDirectory();
-            var entry = new OpenFile
+            return new OpenFile
             {
                 FileKey = key,
                 TempDirectory = tempDir,
@@ -951,7 +946,6 @@ namespace MiraLor
                 AccessDateTime = DateTimeNow(),
                 ApplicationName = applicationName
             };
-            return entry;
         }
 
         /// <summary>

@@ -250,8 +250,7 @@ public class CloudDataManager : ICloudDataManager
         if (cloudFilesManager.TryGetCloudFileData(key, out var result))
         {
             cloudFilesManager.Remove(key);
-            var downloadedFilePath = result.DownloadedFilePath;
-            DeleteFileSafely(downloadedFilePath);
+            DeleteFileSafely(result.DownloadedFilePath);
             return true;
         }
 
