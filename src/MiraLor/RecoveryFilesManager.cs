@@ -11,6 +11,7 @@ using MiraLor.EventArguments;
 using MiraLor.Exceptions;
 using MiraLor.FileSystemInteractions;
 using MiraLor.FileSystemInteractions.Loading;
+using MiraLor.FileSystemInteractions.NewFileNameFormatters;
 using MiraLor.FileSystemInteractions.Recovery;
 using MiraLor.FileSystemInteractions.Saving;
 using MiraLor.FileSystemInteractions.XmlSerialization;
@@ -22,7 +23,7 @@ namespace MiraLor
     {
         private const int MaxRetry = 5;
 
-        private readonly FileSystemInteractions.OpenFilesStorePaths paths;
+        private readonly OpenFilesStorePaths paths;
         private readonly string applicationName;
         private readonly bool isDockedGuest;
         private readonly ILogger logger;
@@ -35,7 +36,7 @@ namespace MiraLor
 
         protected virtual int GetCurrentProcessId() => Process.GetCurrentProcess().Id;
 
-        public RecoveryFilesManager(FileSystemInteractions.OpenFilesStorePaths paths, string applicationName, bool isDockedGuest, ILogger logger, Func<int, bool> isProcessRunning, Func<int, Process> findProcess)
+        public RecoveryFilesManager(OpenFilesStorePaths paths, string applicationName, bool isDockedGuest, ILogger logger, Func<int, bool> isProcessRunning, Func<int, Process> findProcess)
         {
             this.paths = paths;
             this.applicationName = applicationName;
@@ -91,7 +92,7 @@ namespace MiraLor
                 {
                     // A failed temp-data delete is only logged, and the entry is still removed, so
                     // the store never keeps an entry for a key whose removal was requested.
-                    if (!MiraLor.FileSystemInteractions.Recovery.RecoveryTempData.TryDelete(entry.TempDirectory))
+                    if (!RecoveryTempData.TryDelete(entry.TempDirectory))
                     {
                         logger.LogError($"Unable to remove the recovery data at '{entry.TempDirectory}'.");
                     }
@@ -477,7 +478,7 @@ namespace MiraLor
         /// not save on false. Only a real takeover of someone else's recoverable entry returns
         /// true.
         /// </summary>
-        private bool ClaimForRecoveryCore(MiraLor.FileSystemInteractions.OpenFilesManager openFilesManager, FileKey key,
+        private bool ClaimForRecoveryCore(OpenFilesManager openFilesManager, FileKey key,
             bool collaborationSupported, int processId, out FileKey savedKey, out RecoveryClaimResult result)
         {
             bool returnValue = false;
@@ -547,7 +548,7 @@ namespace MiraLor
             }
         }
 
-        private bool ReleaseRecoveryClaimCore(MiraLor.FileSystemInteractions.OpenFilesManager openFilesManager, FileKey key,
+        private bool ReleaseRecoveryClaimCore(OpenFilesManager openFilesManager, FileKey key,
             int processId)
         {
             bool returnValue = false;
@@ -663,7 +664,7 @@ namespace MiraLor
         /// This is the same search as above, with the formatter producing the candidate names from
         /// 1 upward.
         /// </summary>
-        public NewFileKey CreateAndAddNewFileKey(MiraLor.FileSystemInteractions.NewFileNameFormatters.IFileNameFormatter formatter)
+        public NewFileKey CreateAndAddNewFileKey(IFileNameFormatter formatter)
         {
             NewFileKey fileKey = null;
 

@@ -1,9 +1,10 @@
-using MiraLor.FileSystemInteractions.XmlSerialization;
+using System.Text.Json.Serialization;
+using MiraLor.Cloud.DataStorage.XmlSerialization;
 
 namespace MiraLor.Cloud.DataStorage;
 
-[System.Text.Json.Serialization.JsonSerializable(typeof(MiraLor.Cloud.DataStorage.XmlSerialization.CloudFilesData))]
-[System.Text.Json.Serialization.JsonSourceGenerationOptions(WriteIndented = true)]
-internal partial class CloudFilesJsonContext : System.Text.Json.Serialization.JsonSerializerContext
+[JsonSerializable(typeof(CloudFilesData))]
+[JsonSourceGenerationOptions(WriteIndented = true)]
+internal partial class CloudFilesJsonContext : JsonSerializerContext
 {
 }
